@@ -196,6 +196,11 @@ namespace VehicleDynamics.AGX
         {
             get
             {
+                if (MoldboardSideShiftPrismatic != null)
+                {
+                    return MoldboardSideShiftPrismatic.GetCurrentAngle();
+                }
+
                 return 0;
             }
         }
@@ -290,8 +295,31 @@ namespace VehicleDynamics.AGX
             }
         }
 
-        public float LeftLiftCylinderValue { get; }
-        public float RightLiftCylinderValue { get; }
+        public float LeftLiftCylinderValue
+        {
+            get
+            {
+                if (LeftLiftCylinderPrismatic != null)
+                {
+                    return LeftLiftCylinderPrismatic.GetCurrentAngle();
+                }
+
+                return 0;
+            }
+        }
+
+        public float RightLiftCylinderValue
+        {
+            get
+            {
+                if (RightLiftCylinderPrismatic != null)
+                {
+                    return RightLiftCylinderPrismatic.GetCurrentAngle();
+                }
+
+                return 0;
+            }
+        }
 
         public float DrawbarShiftValue
         {
@@ -367,6 +395,14 @@ namespace VehicleDynamics.AGX
                 else
                 {
                     LockCircleRotation();
+                }
+                if (RipperPrismatic && _ripper != 0)
+                {
+                    SetRipper(_ripper);
+                }
+                else
+                {
+                    LockRipper();
                 }
                 if (ArticulationHinge && _articulationAutoCenter != 0)
                 {
@@ -580,6 +616,14 @@ namespace VehicleDynamics.AGX
                 _circleRotationNativeHinge = InitializeNativeHinge(CircleRotationHinge);
             }
 
+            if (RipperPrismatic)
+            {
+                _ripperSpeedController = GetTargetSpeedController(RipperPrismatic);
+                _ripperLockController = GetLockController(RipperPrismatic);
+                _ripperNativePrismatic = InitializeNativePrismatic(RipperPrismatic);
+                _ripperRangeController = RipperPrismatic.GetController<AGXUnity.RangeController>();
+            }
+
             if (ArticulationHinge)
             {
                 _articulationSpeedController = GetTargetSpeedController(ArticulationHinge);
@@ -655,6 +699,7 @@ namespace VehicleDynamics.AGX
             LockMoldboardTip();
             LockMoldboardSideShift();
             LockCircleRotation();
+            LockRipper();
             LockArticulationAutoCenter();
             LockLeftWheelSteer();
             LockRightWheelSteer();
@@ -674,6 +719,7 @@ namespace VehicleDynamics.AGX
             SetMoldboardTipSpeed();
             SetMoldboardSideShiftSpeed();
             SetCircleRotationSpeed();
+            SetRipperSpeed();
             SetArticulationAutoCenter();
             SetLeftWheelSteer();
             SetRightWheelSteer();
@@ -695,6 +741,7 @@ namespace VehicleDynamics.AGX
             ResetConstraint(MoldboardTipPrismatic, _moldboardTipSpeedController, _moldboardTipLockController);
             ResetConstraint(MoldboardSideShiftPrismatic, _moldboardSideShiftSpeedController, _moldboardSideShiftLockController);
             ResetConstraint(CircleRotationHinge, _circleRotationSpeedController, _circleRotationLockController);
+            ResetConstraint(RipperPrismatic, _ripperSpeedController, _ripperLockController);
             ResetConstraint(ArticulationHinge, _articulationSpeedController, _articulationLockController);
             ResetConstraint(LeftWheelSteerHinge, _leftWheelSteerSpeedController, _leftWheelSteerLockController);
             ResetConstraint(RightWheelSteerHinge, _rightWheelSteerSpeedController, _rightWheelSteerLockController);

@@ -70,6 +70,7 @@ namespace VehicleDynamics.AGX.Tests
         [Theory]
         [InlineData("NormalizedMoldboardSideShiftSpeedCmd", "MoldboardSideShiftPrismatic")]
         [InlineData("NormalizedCircleRotationSpeedCmd", "CircleRotationHinge")]
+        [InlineData("NormalizedRipperSpeedCmd", "RipperPrismatic")]
         public void ReversalIsHeldForOneFrameAndEngineOffLocks(string command, string slot)
         {
             GraderScene scene = new GraderScene();
@@ -108,6 +109,20 @@ namespace VehicleDynamics.AGX.Tests
                 float expected = slots.Contains(slot) ? -0.5f * 0.5f * 4 * Dt : 0f;
                 Assert.Equal(expected, Position(scene, slot), 5);
             }
+        }
+
+        [Theory]
+        [InlineData("NormalizedMoldboardSideShiftSpeedCmd", "MoldboardSideShiftPrismatic", "MoldboardSideShiftValue")]
+        [InlineData("NormalizedLeftLiftCylinderCmd", "LeftLiftCylinderPrismatic", "LeftLiftCylinderValue")]
+        [InlineData("NormalizedRightLiftCylinderCmd", "RightLiftCylinderPrismatic", "RightLiftCylinderValue")]
+        public void PositionReadoutFollowsItsJoint(string command, string slot, string readout)
+        {
+            GraderScene scene = new GraderScene();
+            scene.Set(command, "0.5");
+            Frames(scene, 3);
+            float position = Position(scene, slot);
+            Assert.True(position > 0f);
+            Assert.Equal(position, typeof(IGraderAGX).GetProperty(readout).GetValue(scene.Grader));
         }
 
         [Fact]
@@ -157,7 +172,7 @@ namespace VehicleDynamics.AGX.Tests
             float held = Position(scene, "LeftWheelSteerHinge");
             Frames(scene, 3);
             Assert.Equal(held, Position(scene, "LeftWheelSteerHinge"));
-            string[] controlled = scene.Joints.Keys.Where(slot => slot != "_moldboardTipHinge" && slot != "RipperPrismatic").ToArray();
+            string[] controlled = scene.Joints.Keys.Where(slot => slot != "_moldboardTipHinge").ToArray();
             Assert.All(controlled, slot => Assert.True(Locked(scene, slot)));
 
             scene.Disable();
