@@ -43,6 +43,7 @@ namespace VehicleDynamics.AGX.Tests
             Assert.False(Locked(scene, "DrawbarShiftHinge"));
             Assert.False(Driven(scene, "MoldboardTipPrismatic"));
             Assert.Equal(0f, scene.Grader.MoldboardSideShiftValue);
+            // The reset on switching off skips the empty slot too.
             scene.Disable();
         }
 
