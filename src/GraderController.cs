@@ -164,7 +164,7 @@ namespace VehicleDynamics.AGX
         {
             get
             {
-                if (MoldboardTipPrismatic != null)
+                if (_moldboardTipHinge != null)
                 {
                     // Degrees are negated so the reported sign is the reverse of the hinge's own
                     // angle sign. The same convention holds for the other angle properties.
@@ -757,9 +757,9 @@ namespace VehicleDynamics.AGX
         /// </summary>
         private void LockMoldboardTip()
         {
-            // Returns early when already locked, so LockConstraint runs once per transition rather
-            // than every idle frame, and the active flag is cleared only then.
-            if (_moldboardTipLockController.Enable)
+            // Returns early when the slot is empty or already locked, so LockConstraint runs once
+            // per transition rather than every idle frame, and the active flag is cleared only then.
+            if (!MoldboardTipPrismatic || _moldboardTipLockController.Enable)
                 return;
             LockConstraint(MoldboardTipPrismatic, _moldboardTipSpeedController, _moldboardTipLockController);
             _moldboardTipActive = false;
@@ -767,7 +767,7 @@ namespace VehicleDynamics.AGX
 
         private void LockMoldboardSideShift()
         {
-            if (_moldboardSideShiftLockController.Enable)
+            if (!MoldboardSideShiftPrismatic || _moldboardSideShiftLockController.Enable)
                 return;
             LockConstraint(MoldboardSideShiftPrismatic, _moldboardSideShiftSpeedController, _moldboardSideShiftLockController);
             _moldboardSideShiftActive = false;
@@ -775,7 +775,7 @@ namespace VehicleDynamics.AGX
 
         private void LockCircleRotation()
         {
-            if (_circleRotationLockController.Enable)
+            if (!CircleRotationHinge || _circleRotationLockController.Enable)
                 return;
             LockConstraint(CircleRotationHinge, _circleRotationSpeedController, _circleRotationLockController);
             _circleRotationActive = false;
@@ -783,7 +783,7 @@ namespace VehicleDynamics.AGX
 
         private void LockRipper()
         {
-            if (_ripperLockController.Enable)
+            if (!RipperPrismatic || _ripperLockController.Enable)
                 return;
             LockConstraint(RipperPrismatic, _ripperSpeedController, _ripperLockController);
             _ripperActive = false;
@@ -791,7 +791,7 @@ namespace VehicleDynamics.AGX
 
         private void LockArticulationAutoCenter()
         {
-            if (_articulationLockController.Enable)
+            if (!ArticulationHinge || _articulationLockController.Enable)
                 return;
             LockConstraint(ArticulationHinge, _articulationSpeedController, _articulationLockController);
             _articulationActive = false;
@@ -799,7 +799,7 @@ namespace VehicleDynamics.AGX
 
         private void LockLeftWheelSteer()
         {
-            if (_leftWheelSteerLockController.Enable)
+            if (!LeftWheelSteerHinge || _leftWheelSteerLockController.Enable)
                 return;
             LockConstraint(LeftWheelSteerHinge, _leftWheelSteerSpeedController, _leftWheelSteerLockController);
             _leftWheelSteerActive = false;
@@ -807,7 +807,7 @@ namespace VehicleDynamics.AGX
 
         private void LockRightWheelSteer()
         {
-            if (_rightWheelSteerLockController.Enable)
+            if (!RightWheelSteerHinge || _rightWheelSteerLockController.Enable)
                 return;
             LockConstraint(RightWheelSteerHinge, _rightWheelSteerSpeedController, _rightWheelSteerLockController);
             _rightWheelSteerActive = false;
@@ -815,7 +815,7 @@ namespace VehicleDynamics.AGX
 
         private void LockLeftWheelLean()
         {
-            if (_leftWheelLeanLockController.Enable)
+            if (!LeftWheelLeanHinge || _leftWheelLeanLockController.Enable)
                 return;
             LockConstraint(LeftWheelLeanHinge, _leftWheelLeanSpeedController, _leftWheelLeanLockController);
             _leftWheelLeanActive = false;
@@ -823,7 +823,7 @@ namespace VehicleDynamics.AGX
 
         private void LockRightWheelLean()
         {
-            if (_rightWheelLeanLockController.Enable)
+            if (!RightWheelLeanHinge || _rightWheelLeanLockController.Enable)
                 return;
             LockConstraint(RightWheelLeanHinge, _rightWheelLeanSpeedController, _rightWheelLeanLockController);
             _rightWheelLeanActive = false;
@@ -831,7 +831,7 @@ namespace VehicleDynamics.AGX
 
         private void LockLeftLiftCylinder()
         {
-            if (_leftLiftCylinderLockController.Enable)
+            if (!LeftLiftCylinderPrismatic || _leftLiftCylinderLockController.Enable)
                 return;
             LockConstraint(LeftLiftCylinderPrismatic, _leftLiftCylinderSpeedController, _leftLiftCylinderLockController);
             _leftLiftCylinderActive = false;
@@ -839,7 +839,7 @@ namespace VehicleDynamics.AGX
 
         private void LockRightLiftCylinder()
         {
-            if (_rightLiftCylinderLockController.Enable)
+            if (!RightLiftCylinderPrismatic || _rightLiftCylinderLockController.Enable)
                 return;
             LockConstraint(RightLiftCylinderPrismatic, _rightLiftCylinderSpeedController, _rightLiftCylinderLockController);
             _rightLiftCylinderActive = false;
@@ -847,7 +847,7 @@ namespace VehicleDynamics.AGX
 
         private void LockDrawbarShift()
         {
-            if (_drawbarShiftLockController.Enable)
+            if (!DrawbarShiftHinge || _drawbarShiftLockController.Enable)
                 return;
             LockConstraint(DrawbarShiftHinge, _drawbarShiftSpeedController, _drawbarShiftLockController);
             _drawbarShiftActive = false;
@@ -859,7 +859,7 @@ namespace VehicleDynamics.AGX
         /// </summary>
         private void SetMoldboardTipSpeed()
         {
-            if (HasValue(NormalizedMoldboardTipSpeedCmd) && engineOn)
+            if (MoldboardTipPrismatic && HasValue(NormalizedMoldboardTipSpeedCmd) && engineOn)
             {
                 SetMoldboardTip(NormalizedMoldboardTipSpeedCmd);
             }
@@ -877,7 +877,7 @@ namespace VehicleDynamics.AGX
             float sign = Mathf.Sign(lastMoldboardSideShiftValue);
             // Motion needs a non-empty command, a running engine and the same sign as last frame.
             // A reversal is always held for one frame in between, never passed straight through.
-            if (HasValue(NormalizedMoldboardSideShiftSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedMoldboardSideShiftSpeedCmd))
+            if (MoldboardSideShiftPrismatic && HasValue(NormalizedMoldboardSideShiftSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedMoldboardSideShiftSpeedCmd))
             {
                 SetMoldboardSideShift(NormalizedMoldboardSideShiftSpeedCmd);
             }
@@ -896,7 +896,7 @@ namespace VehicleDynamics.AGX
             // Same one-frame reversal hold as the side shift. A zero previous command counts as
             // positive.
             float sign = Mathf.Sign(lastCircleRotationValue);
-            if (HasValue(NormalizedCircleRotationSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedCircleRotationSpeedCmd))
+            if (CircleRotationHinge && HasValue(NormalizedCircleRotationSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedCircleRotationSpeedCmd))
             {
                 SetCircleRotation(NormalizedCircleRotationSpeedCmd);
             }
@@ -912,7 +912,7 @@ namespace VehicleDynamics.AGX
         {
             // Same one-frame reversal hold as the side shift.
             float sign = Mathf.Sign(lastRipperValue);
-            if (HasValue(NormalizedRipperSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedRipperSpeedCmd))
+            if (RipperPrismatic && HasValue(NormalizedRipperSpeedCmd) && engineOn && sign == Mathf.Sign(NormalizedRipperSpeedCmd))
             {
                 SetRipper(NormalizedRipperSpeedCmd);
             }
@@ -929,7 +929,7 @@ namespace VehicleDynamics.AGX
         /// </summary>
         private void SetArticulationAutoCenter()
         {
-            if (HasValue(NormalizedArticulationCmd) && engineOn)
+            if (ArticulationHinge && HasValue(NormalizedArticulationCmd) && engineOn)
             {
                 SetArticulationAutoCenter(NormalizedArticulationCmd);
             }
@@ -944,7 +944,7 @@ namespace VehicleDynamics.AGX
         /// </summary>
         private void SetLeftWheelSteer()
         {
-            if (HasValue(NormalizedSteer) && engineOn)
+            if (LeftWheelSteerHinge && HasValue(NormalizedSteer) && engineOn)
             {
                 SetLeftWheelSteer(NormalizedSteer);
             }
@@ -960,7 +960,7 @@ namespace VehicleDynamics.AGX
         /// </summary>
         private void SetRightWheelSteer()
         {
-            if (HasValue(NormalizedSteer) && engineOn)
+            if (RightWheelSteerHinge && HasValue(NormalizedSteer) && engineOn)
             {
                 SetRightWheelSteer(NormalizedSteer);
             }
@@ -972,7 +972,7 @@ namespace VehicleDynamics.AGX
 
         private void SetLeftWheelLean()
         {
-            if (HasValue(NormalizedFrontWheelsLeanCmd) && engineOn)
+            if (LeftWheelLeanHinge && HasValue(NormalizedFrontWheelsLeanCmd) && engineOn)
             {
                 SetLeftWheelLean(NormalizedFrontWheelsLeanCmd);
             }
@@ -984,7 +984,7 @@ namespace VehicleDynamics.AGX
 
         private void SetRightWheelLean()
         {
-            if (HasValue(NormalizedFrontWheelsLeanCmd) && engineOn)
+            if (RightWheelLeanHinge && HasValue(NormalizedFrontWheelsLeanCmd) && engineOn)
             {
                 SetRightWheelLean(NormalizedFrontWheelsLeanCmd);
             }
@@ -996,7 +996,7 @@ namespace VehicleDynamics.AGX
 
         private void SetLeftLiftCylinder()
         {
-            if (HasValue(NormalizedLeftLiftCylinderCmd) && engineOn)
+            if (LeftLiftCylinderPrismatic && HasValue(NormalizedLeftLiftCylinderCmd) && engineOn)
             {
                 SetLeftLiftCylinder(NormalizedLeftLiftCylinderCmd);
             }
@@ -1008,7 +1008,7 @@ namespace VehicleDynamics.AGX
 
         private void SetRightLiftCylinder()
         {
-            if (HasValue(NormalizedRightLiftCylinderCmd) && engineOn)
+            if (RightLiftCylinderPrismatic && HasValue(NormalizedRightLiftCylinderCmd) && engineOn)
             {
                 SetRightLiftCylinder(NormalizedRightLiftCylinderCmd);
             }
@@ -1020,7 +1020,7 @@ namespace VehicleDynamics.AGX
 
         private void SetDrawbarShift()
         {
-            if (HasValue(NormalizedDrawbarShiftCmd) && engineOn)
+            if (DrawbarShiftHinge && HasValue(NormalizedDrawbarShiftCmd) && engineOn)
             {
                 SetDrawbarShift(NormalizedDrawbarShiftCmd);
             }
@@ -1101,7 +1101,7 @@ namespace VehicleDynamics.AGX
         {
             // Acts only when the flag changes. While the flag stays the same, the articulation
             // controllers are left to whatever SetArticulationAutoCenter chose that frame.
-            if (value != lastAutoCenterValue)
+            if (ArticulationHinge && value != lastAutoCenterValue)
             {
                 lastAutoCenterValue = value;
                 // Speed and lock control are switched as opposite pairs, so exactly one of them

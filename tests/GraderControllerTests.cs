@@ -47,6 +47,25 @@ namespace VehicleDynamics.AGX.Tests
             scene.Disable();
         }
 
+        [Fact]
+        public void EmptySlotsAreSkippedWhenCommandedLockedAndAutoCentred()
+        {
+            GraderScene scene = new GraderScene("MoldboardSideShiftPrismatic", "ArticulationHinge");
+            scene.Grader.NormalizedMoldboardSideShiftSpeedCmd = 0.5f;
+            scene.Grader.NormalizedArticulationAutoCenterCmd = true;
+            scene.Grader.NormalizedRipperSpeedCmd = 0.5f;
+            scene.Frame();
+            Assert.True(Position(scene, "RipperPrismatic") > 0f);
+
+            scene.Set("controllerEnabled", "false");
+            scene.Frame();
+            Assert.True(Locked(scene, "RipperPrismatic"));
+            scene.Set("isTestScene", "true");
+            scene.Set("autoCenterTest", "false");
+            scene.Frame();
+            Assert.False(scene.Grader.IsMoldboardSideShiftActive);
+        }
+
         [Theory]
         [InlineData(0f, true)]
         [InlineData(0.5f, false)]
